@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace seltemex.messschieber;
+
+/// <summary>
+/// Interaktionslogik für "App.xaml"
+/// </summary>
+public partial class App
+{
+}
