@@ -443,12 +443,12 @@ namespace seltemex.messschieber
 
         private void MoveThingMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!Grizzly.CaptureMouse())
+            if (!LayoutRoot.CaptureMouse())
             {
                 return;
             }
 
-            _startPos = Grizzly.PointToScreen(e.GetPosition(Grizzly));
+            _startPos = LayoutRoot.PointToScreen(e.GetPosition(LayoutRoot));
             _startLoc = new Point(Left, Top);
 
             _moving = true;
@@ -465,12 +465,12 @@ namespace seltemex.messschieber
                 return;
             }
 
-            if (!Grizzly.CaptureMouse())
+            if (!LayoutRoot.CaptureMouse())
             {
                 return;
             }
 
-            _startPos = Grizzly.PointToScreen(e.GetPosition(Grizzly));
+            _startPos = LayoutRoot.PointToScreen(e.GetPosition(LayoutRoot));
             _startWidthOrHeight = WidthOrHeight;
 
             _sizing = true;
@@ -481,7 +481,7 @@ namespace seltemex.messschieber
 
         private void GridMouseMove(object sender, MouseEventArgs e)
         {
-            var pos = Grizzly.PointToScreen(e.GetPosition(Grizzly));
+            var pos = LayoutRoot.PointToScreen(e.GetPosition(LayoutRoot));
 
             if (Math.Abs((pos - _startPos).Y) < 2.0 && Math.Abs((pos - _startPos).X) < 2.0)
             {
@@ -516,7 +516,7 @@ namespace seltemex.messschieber
         {
             if (_moving || _sizing)
             {
-                Grizzly.ReleaseMouseCapture();
+                LayoutRoot.ReleaseMouseCapture();
             }
 
             _moving = false;

@@ -222,8 +222,8 @@ public sealed partial class About : INotifyPropertyChanged
 
     private void UIElement_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        if (!Grizzly.CaptureMouse()) return;
-        _startPos = Grizzly.PointToScreen(e.GetPosition(Grizzly));
+        if (!LayoutRoot.CaptureMouse()) return;
+        _startPos = LayoutRoot.PointToScreen(e.GetPosition(LayoutRoot));
         _startLoc = new Point(Left, Top);
         _moving = true;
         e.Handled = true;
@@ -233,7 +233,7 @@ public sealed partial class About : INotifyPropertyChanged
     {
         if (_moving)
         {
-            Grizzly.ReleaseMouseCapture();
+            LayoutRoot.ReleaseMouseCapture();
         }
         _moving = false;
         Cursor = Cursors.Arrow;
@@ -241,7 +241,7 @@ public sealed partial class About : INotifyPropertyChanged
 
     private void UIElement_OnMouseMove(object sender, MouseEventArgs e)
     {
-        var actPos = Grizzly.PointToScreen(e.GetPosition(Grizzly));
+        var actPos = LayoutRoot.PointToScreen(e.GetPosition(LayoutRoot));
         if ((Math.Abs((actPos - _startPos).Y) < 2) && (Math.Abs((actPos - _startPos).X) < 2))
         {
             return;
