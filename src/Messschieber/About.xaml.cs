@@ -15,15 +15,15 @@ namespace seltemex.messschieber;
 /// </summary>
 public sealed partial class About : INotifyPropertyChanged
 {
-    private readonly MainWindow _daddy;
+    private readonly MainWindow _mainWindow;
     private readonly bool _ignoreChanges;
     private Point _startPos;
     private Point _startLoc;
     private bool _moving;
 
-    public About(MainWindow daddy)
+    public About(MainWindow mainWindow)
     {
-        _daddy = daddy;
+        _mainWindow = mainWindow;
         InitializeComponent();
         Properties.Settings.Default.PropertyChanged += SettingsChanged;
         _ignoreChanges = true;
@@ -44,7 +44,7 @@ public sealed partial class About : INotifyPropertyChanged
         if (_ignoreChanges)
             return;
         Properties.Settings.Default.Save();
-        _daddy.UpdateVisibility();
+        _mainWindow.UpdateVisibility();
     }
 
     public string AssemblyTitle
@@ -211,7 +211,7 @@ public sealed partial class About : INotifyPropertyChanged
     protected override void OnClosing(CancelEventArgs e)
     {
         base.OnClosing(e);
-        _daddy.AboutBox = null;
+        _mainWindow.AboutBox = null;
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
