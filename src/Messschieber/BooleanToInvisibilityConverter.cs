@@ -12,8 +12,7 @@ public class BooleanToInvisibilityConverter : IValueConverter
         if (value is not bool b)
             return Visibility.Visible;
 
-        var visibility = b ? Visibility.Collapsed : Visibility.Visible;
-        return visibility;
+        return b ? Visibility.Collapsed : Visibility.Visible;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
